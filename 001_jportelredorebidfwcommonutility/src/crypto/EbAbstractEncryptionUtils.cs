@@ -74,7 +74,7 @@ namespace jp.@or.telredor.ebidfw.common.utility.crypto
 		internal virtual void LoadProperties()
 		{
 			string methodName = "LoadProperties()"; // NOI18N
-			this.myClassName = typeof(EbAbstractEncryptionUtils).ToString();
+			this.myClassName = GetType().FullName;
 			EbEncryptionEnvironment env = EbEncryptionEnvironment.GetInstance(className);
 			this.isDebugOn = env.IsDebugOn();
 			this.isDebugTrace = env.IsDebugTrace();
@@ -211,7 +211,7 @@ namespace jp.@or.telredor.ebidfw.common.utility.crypto
 			        DerInteger modulus = (DerInteger) privateKey[1];
 			        DerInteger privateExponent = (DerInteger) privateKey[3];
 
-			        RsaKeyParameters privKey = new RsaKeyParameters(false, modulus.PositiveValue, privateExponent.PositiveValue);
+			        RsaKeyParameters privKey = new RsaKeyParameters(true, modulus.PositiveValue, privateExponent.PositiveValue);
 
 			        cipher.Init(false, privKey);
 
@@ -685,6 +685,12 @@ namespace jp.@or.telredor.ebidfw.common.utility.crypto
 			}
 			LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType).Debug(DateTime.Now.ToString(format) + " " + className + " " + argMethod + " " + argMessage); // NOI18N
 		}
+		/// <summary>{@inheritDoc}</summary>
+		public abstract byte[] Sign(byte[] argData, string argPin, int argSlot, string argAlgorithm);
+		/// <summary>{@inheritDoc}</summary>
+		public abstract byte[] GetCertificate(string argPin, int argSlot);
+		/// <summary>{@inheritDoc}</summary>
+		public abstract int GetVersion();
 		/// <summary>{@inheritDoc}-[1.2-] </summary>
 		public virtual byte[] RestoreSymmetricKey(byte[] argDataBytes, string argAlgorithm)
 		{

@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using jp.or.telredor.ebidfw.common.exception;
 using jp.or.telredor.ebidfw.common.utility.environment;
 using System.Globalization;
-using jp.or.telredor.ebidfw.common.language;
+using Org.BouncyCastle.Security;
 
 namespace jp.or.telredor.ebidfw.common.utility.crypto
 {

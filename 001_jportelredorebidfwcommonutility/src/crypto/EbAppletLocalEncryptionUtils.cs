@@ -12,7 +12,6 @@ using Org.BouncyCastle.X509;
 using jp.or.telredor.ebidfw.common.exception;
 using jp.or.telredor.ebidfw.common.utility.environment;
 using System;
-using jp.or.telredor.ebidfw.common.language;
 
 namespace jp.or.telredor.ebidfw.common.utility.crypto
 {

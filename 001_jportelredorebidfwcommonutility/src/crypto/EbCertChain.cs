@@ -27,7 +27,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
             foreach (var cert in certificateParser.ReadCertificates(argInputStream))
             {
                 X509Certificate2 _cert = new X509Certificate2(
-                    Org.BouncyCastle.Security.DotNetUtilities.ToX509Certificate((X509Certificate)cert)
+                    Org.BouncyCastle.Security.DotNetUtilities.ToX509Certificate((Org.BouncyCastle.X509.X509Certificate)cert)
                     );
                 certList.Add(_cert);
             }

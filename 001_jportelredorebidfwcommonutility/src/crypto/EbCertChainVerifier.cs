@@ -65,7 +65,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
             {
                 var exOid = (DerObjectIdentifier)exOids_;
                 var crlEx = crlExtensions.GetExtension(exOid);
-                var certEx = new X509Extension(exOid.ToString(), crlEx.Value.GetOctets(), crlEx.IsCritical);
+                var certEx = new System.Security.Cryptography.X509Certificates.X509Extension(exOid.ToString(), crlEx.Value.GetOctets(), crlEx.IsCritical);
                 extensions.Add(certEx);
             }
             return VerifyAndGetIssuerCert(extensions, argIsSelfSigned);

@@ -16,6 +16,7 @@ using log4net;
 using Org.BouncyCastle.Crypto.Parameters;
 using jp.or.telredor.ebidfw.common.utility.crypto.x509extentions;
 using jp.or.telredor.ebidfw.common.exception;
+using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Asn1.Pkcs;
 
 namespace jp.or.telredor.ebidfw.common.utility.crypto

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using System;
 using jp.or.telredor.ebidfw.common.exception;
+using Org.BouncyCastle.Security;
 
 namespace jp.or.telredor.ebidfw.common.utility.crypto
 {

@@ -1,4 +1,5 @@
 using jp.or.telredor.ebidfw.common.exception;
+using Org.BouncyCastle.Security;
 using System;
 using System.Collections.Generic;
 using System.Xml;

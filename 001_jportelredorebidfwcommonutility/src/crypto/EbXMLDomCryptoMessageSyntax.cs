@@ -1,4 +1,5 @@
 using jp.or.telredor.ebidfw.common.exception;
+using Org.BouncyCastle.Security;
 using log4net;
 
 namespace jp.or.telredor.ebidfw.common.utility.crypto

@@ -1,5 +1,4 @@
 using System;
-using jp.or.telredor.ebidfw.common.utility.logging;
 using System.Xml;
 using System.Xml.Xsl;
 using Org.BouncyCastle.Math;

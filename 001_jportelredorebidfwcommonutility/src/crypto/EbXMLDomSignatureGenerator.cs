@@ -7,9 +7,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using jp.or.telredor.ebidfw.common.exception;
-using jp.or.telredor.ebidfw.common.spec;
-using jp.or.telredor.ebidfw.common.spec.doc;
-using jp.or.telredor.ebidfw.common.utility.logging;
+using Org.BouncyCastle.Security;
 
 namespace jp.or.telredor.ebidfw.common.utility.crypto
 {

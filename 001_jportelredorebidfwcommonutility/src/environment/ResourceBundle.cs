@@ -196,9 +196,9 @@ namespace jp.or.telredor.ebidfw.common.utility.environment
 
 					// One pair of matching quotes around the value is removed; a lone quote
 					// character is left as it is.
-					if(value.StartsWith("\"") && value.EndsWith("\"")) {
+					if(value.Length > 1 && value.StartsWith("\"") && value.EndsWith("\"")) {
 						value = value.Substring(1, (value.Length - 2));
-					} else if(value.StartsWith("'") && value.EndsWith("'")) {
+					} else if(value.Length > 1 && value.StartsWith("'") && value.EndsWith("'")) {
 						value = value.Substring(1, (value.Length - 2));
 					}
 					try{

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Text;
+using jp.or.telredor.ebidfw.common.utility.crypto;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.X509;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The installation the tests run in: a test CA, the card (a PKCS#12 file for the card stand-in)
+    /// and ebid.properties next to the library DLL, written once before the library reads its settings,
+    /// and removed when the test process ends.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        internal const string Pin = "1234";
+        internal const string JapaneseValue = "電子入札システム";
+        internal static readonly string LibraryDir = Path.GetDirectoryName(typeof(EbAlgorithmUtils).Assembly.Location);
+        internal static readonly string Temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+        internal static readonly AsymmetricCipherKeyPair CaKey = TestPki.NewKey();
+        internal static readonly X509Certificate Ca = TestPki.Issue("CN=Test CA,O=Test,C=JP", CaKey, null, null, ca: true);
+        internal static readonly AsymmetricCipherKeyPair CardKey = TestPki.NewKey();
+        internal static readonly X509Certificate Card = TestPki.Issue("CN=Card Holder,O=Test,C=JP", CardKey, Ca, CaKey.Private);
+
+        static TestEnvironment()
+        {
+            string card = Path.Combine(Temp, "card.p12");
+            TestPki.WritePkcs12(card, Card, CardKey.Private, Pin);
+            WriteSettings("ebid",
+                "# test installation",
+                "EbUsefulEncryptionFactory.UsefulEncryptionKitClassName=jp.or.telredor.ebidfw.common.utility.crypto.EbDefaultUsefulEncryptionKitCRL",
+                "EbUsefulEncryptionFactory.EncryptionUtilsClassName=jp.or.telredor.ebidfw.common.utility.crypto.EbDefaultEncryptionUtils|" + Path.Combine(LibraryDir, "EbDefaultEncryptionUtils.dll"),
+                "EbDefaultEncryptionUtils.Pkcs12File=" + card,
+                "Test.Japanese=" + JapaneseValue);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            {
+                foreach (string name in new[] { "ebid", "certs", "crls" })
+                {
+                    File.Delete(Path.Combine(LibraryDir, name + ".properties"));
+                }
+                Directory.Delete(Temp, true);
+            };
+        }
+
+        /// <summary>Makes sure the installation is in place before a test touches the library.</summary>
+        internal static void Ensure()
+        {
+        }
+
+        /// <summary>Writes a settings file (Shift_JIS) next to the library DLL.</summary>
+        internal static void WriteSettings(string baseName, params string[] lines)
+        {
+            File.WriteAllLines(Path.Combine(LibraryDir, baseName + ".properties"), lines, Encoding.GetEncoding("shift_jis"));
+        }
+
+        internal static byte[] Der(X509Certificate cert)
+        {
+            return cert.GetEncoded();
+        }
+    }
+}
