@@ -1,0 +1,135 @@
+using System;
+using System.Text;
+using jp.or.telredor.ebidfw.common.exception;
+using jp.or.telredor.ebidfw.common.utility.crypto;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto.Parameters;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class XmlSignatureTests
+    {
+        private const string document = "<bid><item no=\"1\">入札金額 1000</item></bid>";
+        private readonly EbDefaultUsefulEncryption service;
+        private readonly EbCryptoMessageSyntax syntax;
+        private readonly byte[] cert = TestEnvironment.Der(TestEnvironment.Card);
+
+        public XmlSignatureTests()
+        {
+            TestEnvironment.Ensure();
+            service = (EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance();
+            service.SetPin(TestEnvironment.Pin);
+            syntax = service.GetCryptoMessageSyntax();
+        }
+
+        private byte[] Sign(string xml)
+        {
+            syntax.InitSign(Encoding.UTF8.GetBytes(xml));
+            return syntax.GetSignedData();
+        }
+
+        private static string Text(byte[] bytes)
+        {
+            return Encoding.UTF8.GetString(bytes);
+        }
+
+        [Fact]
+        public void SignsAnXmlDocumentAndVerifies()
+        {
+            byte[] signed = Sign(document);
+            Assert.Contains("<SignedDocument", Text(signed));
+
+            Assert.True(syntax.VerifySignedData(signed, cert, false));
+            Assert.Contains("入札金額 1000", Text(syntax.RestoreSignedData()));
+
+            byte[] changed = Encoding.UTF8.GetBytes(Text(signed).Replace("1000", "9000"));
+            Assert.False(syntax.VerifySignedData(changed, cert, false));
+            Assert.Null(syntax.RestoreSignedData());
+        }
+
+        [Fact]
+        public void SignsWithTheDefaultNamespace()
+        {
+            syntax.SetUseDefaultNamespace(true);
+            byte[] signed = Sign(document);
+            syntax.SetUseDefaultNamespace(false);
+
+            Assert.True(syntax.VerifySignedData(signed, cert, false));
+            Assert.Contains("入札金額 1000", Text(syntax.RestoreSignedData()));
+        }
+
+        [Fact]
+        public void RejectsATamperedSignatureValueAndAnotherSigner()
+        {
+            string signed = Text(Sign(document));
+            int start = signed.IndexOf("<SignatureValue", StringComparison.Ordinal);
+            start = signed.IndexOf('>', start) + 1;
+            char first = signed[start];
+            string tampered = signed.Substring(0, start) + (first == 'A' ? 'B' : 'A') + signed.Substring(start + 1);
+            Assert.False(syntax.VerifySignedData(Encoding.UTF8.GetBytes(tampered), cert, false));
+
+            // a signature made by another key under the card's certificate
+            var otherKey = TestPki.NewKey();
+            var other = TestPki.Issue("CN=Card Holder,O=Test,C=JP", otherKey, TestEnvironment.Ca, TestEnvironment.CaKey.Private);
+            string forged = signed.Replace(Convert.ToBase64String(cert), Convert.ToBase64String(other.GetEncoded()));
+            Assert.False(syntax.VerifySignedData(Encoding.UTF8.GetBytes(forged), cert, false));
+        }
+
+        [Fact]
+        public void AddsASecondSignature()
+        {
+            byte[] signed = Sign(document);
+            syntax.InitSign(signed);
+            byte[] twice = syntax.GetMultiSignedData();
+
+            Assert.Equal(2, Text(twice).Split(new[] { "<SignatureValue" }, StringSplitOptions.None).Length - 1);
+            Assert.True(syntax.VerifySignedData(twice, cert, false));
+        }
+
+        [Fact]
+        public void SignsAnAttachedFile()
+        {
+            byte[] file = { 0, 1, 2, 250, 255 };
+            syntax.InitSign(file);
+            byte[] signed = syntax.GetOriginalSignedData("tender.pdf");
+
+            Assert.True(syntax.VerifyOriginalSignedData(signed, cert, false));
+            Assert.Equal(file, syntax.RestoreOriginalSignedData());
+            Assert.Equal("tender.pdf", syntax.GetOriginalSignedDataId());
+        }
+
+        [Fact]
+        public void SignsWithAKeyMadeOnTheSpot()
+        {
+            EbAppletLocalEncryptionUtils local = new EbAppletLocalEncryptionUtils();
+            local.GenerateKeyPair();
+            EbAlgorithmUtils algorithms = new EbAlgorithmUtils();
+            byte[] signed = new EbXMLDomAppletLocalSignatureGenerator(local, algorithms).GenerateSignature(Encoding.UTF8.GetBytes(document), null).GetEncoded();
+
+            Assert.Contains(local.GetPublicKey().Modulus.ToString(), Text(signed));
+            EbXMLDomVerifier verifier = new EbXMLDomVerifier(local, algorithms, false);
+            Assert.True(verifier.Verify(signed, null));
+            Assert.Contains("入札金額 1000", Text(verifier.GetObjectData()));
+        }
+
+        [Fact]
+        public void EncryptsForARecipientAndRestores()
+        {
+            byte[] data = Encoding.UTF8.GetBytes(document);
+            RsaPrivateCrtKeyParameters recipient = (RsaPrivateCrtKeyParameters)TestEnvironment.CardKey.Private;
+            syntax.InitEncrypt(data, new RsaPublicKeyStructure(recipient.Modulus, recipient.PublicExponent).GetDerEncoded());
+            byte[] encryptedData = syntax.GetEncryptedData();
+            byte[] encryptedKey = syntax.GetEncryptedKeyInfo();
+            Assert.Contains("http://www.w3.org/2001/04/xmlenc#", Text(encryptedData));
+            Assert.Contains("<EncryptedKey", Text(encryptedKey));
+
+            EbCryptoMessageSyntax receiver = ((EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance()).GetCryptoMessageSyntax();
+            byte[] privateDer = new RsaPrivateKeyStructure(recipient.Modulus, recipient.PublicExponent, recipient.Exponent,
+                recipient.P, recipient.Q, recipient.DP, recipient.DQ, recipient.QInv).GetDerEncoded();
+            byte[] key = service.GetEncryptionUtils().Decrypt(receiver.RestoreKeyInfo(encryptedKey), privateDer, "RSA");
+            Assert.Equal(data, receiver.RestoreEncryptedData(encryptedData, new CommonKey(key, null)));
+        }
+    }
+}
