@@ -558,7 +558,7 @@ namespace jp.@or.telredor.ebidfw.common.utility.crypto
 		}
 		internal virtual string GetCRLPath()
 		{
-			string certpath = "file:///" + Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + Path.DirectorySeparatorChar + defaultCrlFileName;
+			string certpath = new Uri(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + Path.DirectorySeparatorChar + defaultCrlFileName).AbsoluteUri;
 			return certpath;
 		}
 		internal virtual X509Certificate2 LoadIssuerCert()

@@ -157,7 +157,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 
             var sigAlgOid = argCurrentCert.SignatureAlgorithm.Value;
             var publicKey = argCurrentCert.GetRSAPublicKey();
-            var keyLength = new BitArray(publicKey.ExportParameters(false).Modulus.Length);
+            var keyLength = new BitArray(publicKey.ExportParameters(false).Modulus);
 
             //署名に利用されたハッシュ/暗号方式/ビット長の組合せが有効であることの検証
             algorithmUtils.ValidateVerifyCertByOid(sigAlgOid, keyLength.Length);
@@ -210,7 +210,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 
             var sigAlgOid = argSubjectCert.SignatureAlgorithm.Value;// sigValueにアルゴリズムが付加される
             var publicKey = argIssuerCert.GetRSAPublicKey();
-            var keyLength = new BitArray(publicKey.ExportParameters(false).Modulus.Length);
+            var keyLength = new BitArray(publicKey.ExportParameters(false).Modulus);
 
             //署名に利用されたハッシュ/暗号方式/ビット長の組合せが有効であることの検証
             algorithmUtils.ValidateVerifyCertByOid(sigAlgOid, keyLength.Length);

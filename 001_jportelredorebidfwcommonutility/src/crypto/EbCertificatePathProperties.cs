@@ -1604,7 +1604,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 					{
 						X509Certificate bcCrt = DotNetUtilities.FromX509Certificate(argCert);
 						IDictionary oids = X509Name.RFC2253Symbols;
-						list.Add(PrincipalUtilities.GetSubjectX509Principal(bcCrt).ToString(true, oids));
+						list.Add(PrincipalUtilities.GetIssuerX509Principal(bcCrt).ToString(true, oids));
 						return list;
 					}
 					else

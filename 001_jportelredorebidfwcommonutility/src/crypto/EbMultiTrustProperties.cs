@@ -1138,10 +1138,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                         X509Certificate cert = DotNetUtilities.FromX509Certificate(argCert);
                         IDictionary symbols = X509Name.RFC2253Symbols;
 
-                        // When the extension exists but gives neither a directory name nor an LDAP
-                        // URI, the fallback key is the subject DN. When the extension is missing
-                        // altogether, the fallback is the issuer DN.
-                        result.Add(PrincipalUtilities.GetSubjectX509Principal(cert).ToString(true, (IDictionary)symbols));
+                        // When the extension gives neither a directory name nor an LDAP URI, the
+                        // fallback key is the issuer DN, as when the extension is missing.
+                        result.Add(PrincipalUtilities.GetIssuerX509Principal(cert).ToString(true, (IDictionary)symbols));
                         return result;
                     }
                     throw new jp.or.telredor.ebidfw.common.exception.CertificateException("DN or URI not found");

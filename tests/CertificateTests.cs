@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using jp.or.telredor.ebidfw.common.exception;
+using jp.or.telredor.ebidfw.common.utility.crypto;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Security.Certificates;
+using Org.BouncyCastle.X509;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Certificates of the test CA, its CRL and the trust store (certs.properties, crls.properties)
+    /// that names them by an absolute UrlPoint.
+    /// </summary>
+    public class CertificateTests
+    {
+        private static readonly X509Certificate ca = TestEnvironment.Ca;
+        private static readonly AsymmetricKeyParameter caKey = TestEnvironment.CaKey.Private;
+        private static readonly GeneralNames crlDirectory = new GeneralNames(new GeneralName(new X509Name("CN=CRL1,O=Test,C=JP")));
+        private static readonly AsymmetricCipherKeyPair key = TestEnvironment.CardKey;
+        private static readonly X509Certificate good = TestPki.Issue("CN=Good,O=Test,C=JP", key, ca, caKey, crlPoint: crlDirectory);
+        private static readonly X509Certificate revoked = TestPki.Issue("CN=Revoked,O=Test,C=JP", key, ca, caKey, crlPoint: crlDirectory);
+        private static readonly X509Certificate expired = TestPki.Issue("CN=Expired,O=Test,C=JP", key, ca, caKey, crlPoint: crlDirectory, notAfter: DateTime.UtcNow.AddDays(-1));
+        private static readonly string crlFile = Path.Combine(TestEnvironment.Temp, "ca.crl");
+        private static readonly string crlUrl = new Uri(crlFile).AbsoluteUri;
+
+        static CertificateTests()
+        {
+            File.WriteAllBytes(Path.Combine(TestEnvironment.Temp, "ca.cer"), ca.GetEncoded());
+            File.WriteAllBytes(crlFile, TestPki.Crl(ca, caKey, revoked).GetEncoded());
+            string urlPoint = "EbMultiTrustProperties.UrlPoint=" + new Uri(TestEnvironment.Temp + "/").AbsoluteUri;
+            string caKeyName = EbMultiTrustProperties.EncodeDN(ca.SubjectDN.ToString(true, X509Name.RFC2253Symbols));
+            TestEnvironment.WriteSettings("certs", urlPoint, caKeyName + "=ca.cer");
+            TestEnvironment.WriteSettings("crls", urlPoint, caKeyName + "=ca.crl",
+                EbMultiTrustProperties.EncodeDN("C=JP,O=Test,CN=CRL1") + "=ca.crl");
+        }
+
+        public CertificateTests()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        [Fact]
+        public void ChecksACertificateAgainstACrlAddress()
+        {
+            EbEncryptionUtils utils = new EbAppletLocalEncryptionUtils();
+
+            Assert.True(utils.VerifyCert(good.GetEncoded(), crlUrl));
+            Assert.Throws<EbEncryptionCRLException>(() => utils.VerifyCert(revoked.GetEncoded(), crlUrl));
+            Assert.Throws<CertificateExpiredException>(() => utils.VerifyCert(expired.GetEncoded(), crlUrl));
+        }
+
+        [Fact]
+        public void ChecksACertificateWithTheCrlFromSettings()
+        {
+            EbDefaultUsefulEncryption service = (EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance();
+            EbEncryptionUtilsCRL utils = (EbEncryptionUtilsCRL)service.GetEncryptionUtils();
+
+            Assert.True(utils.VerifyCert(good.GetEncoded()));
+            Assert.True(service.VerifyCert(good.GetEncoded()));
+            ComponentException e = Assert.Throws<ComponentException>(() => service.VerifyCert(revoked.GetEncoded()));
+            Assert.Equal(EbEncryptionMessage.ErrorCertificateInCrl, e.GetErrorCode());
+        }
+    
+        [Fact]
+        public void FindsTheCrlByLdapUriOrIssuerAndRefusesWeakAlgorithms()
+        {
+            EbEncryptionUtilsCRL utils = (EbEncryptionUtilsCRL)((EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance()).GetEncryptionUtils();
+            GeneralNames ldap = new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, "ldap://localhost:389/C=JP,O=Test,CN=CRL1?certificateRevocationList"));
+            GeneralNames http = new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, "http://localhost/ca.crl"));
+
+            Assert.True(utils.VerifyCert(TestPki.Issue("CN=Ldap,O=Test,C=JP", key, ca, caKey, crlPoint: ldap).GetEncoded()));
+            Assert.True(utils.VerifyCert(TestPki.Issue("CN=Http,O=Test,C=JP", key, ca, caKey, crlPoint: http).GetEncoded()));
+            Assert.True(utils.VerifyCert(TestPki.Issue("CN=NoPoint,O=Test,C=JP", key, ca, caKey).GetEncoded()));
+
+            byte[] weak = TestPki.Issue("CN=Weak,O=Test,C=JP", key, ca, caKey, crlPoint: crlDirectory, algorithm: "SHA1withRSA").GetEncoded();
+            Assert.Throws<Org.BouncyCastle.Security.NoSuchAlgorithmException>(() => utils.VerifyCert(weak));
+        }
+
+        [Fact]
+        public void ChecksTheSignerOfAnXmlSignature()
+        {
+            EbDefaultUsefulEncryption service = (EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance();
+            service.SetPin(TestEnvironment.Pin);
+            EbCryptoMessageSyntax syntax = service.GetCryptoMessageSyntax();
+            syntax.InitSign(System.Text.Encoding.UTF8.GetBytes("<bid>1000</bid>"));
+            byte[] signed = syntax.GetSignedData();
+
+            Assert.True(syntax.VerifySignedData(signed, service.GetCertificate(), true));
+        }
+
+        [Fact]
+        public void ChecksAgainstTheDefaultCrl()
+        {
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            string centerCrl = Path.Combine(home, "CenterCA.crl");
+            File.Copy(crlFile, centerCrl, true);
+            try
+            {
+                EbAbstractEncryptionUtils utils = new EbAppletLocalEncryptionUtils();
+                Assert.True(utils.VerifyCert(good.GetEncoded()));
+                Assert.Throws<EbEncryptionCRLException>(() => utils.VerifyCert(revoked.GetEncoded()));
+            }
+            finally
+            {
+                File.Delete(centerCrl);
+            }
+        }
+    }
+}
