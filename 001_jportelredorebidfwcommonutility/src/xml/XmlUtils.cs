@@ -373,9 +373,7 @@ namespace jp.or.telredor.ebidfw.common.utility.xml {
 			invoice.SetAttribute("STATUS", status);
 			String datevalue = time.ToString("yyyy/MM/dd");
 			invoice.SetAttribute("DATE", datevalue);
-			// "ttt" is a format pattern, so it adds the AM or PM designator after the seconds and
-			// not milliseconds.
-			String timevalue = time.ToString("HH:mm:ss:ttt");
+			String timevalue = time.ToString("HH:mm:ss:fff");
 			invoice.SetAttribute("TIME", timevalue);
 			invoice.SetAttribute("HANDLER", handler);
 
