@@ -6,6 +6,9 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Security.Certificates;
 using Org.BouncyCastle.X509;
+using Org.BouncyCastle.X509.Extension;
+using System.Security.Cryptography.X509Certificates;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 using Xunit;
 
 namespace Security.Tests
@@ -107,6 +110,46 @@ namespace Security.Tests
             {
                 File.Delete(centerCrl);
             }
+        }
+    
+        [Fact]
+        public void BuildsAndChecksACaChain()
+        {
+            X509Certificate2 caCert = new X509Certificate2(ca.GetEncoded());
+            X509Certificate2 goodCert = new X509Certificate2(good.GetEncoded());
+            EbCertChain chain = EbCertChain.CreateInstance(new MemoryStream(ca.GetEncoded()));
+
+            Assert.Single(chain.GetCertChain());
+            Assert.Equal(caCert.Thumbprint, chain.GetIssuerCert(goodCert.Extensions).Thumbprint);
+            byte[] pkcs7 = chain.GetEncoded();
+            Assert.Equal(caCert.Thumbprint, EbCertChain.CreateInstance(new MemoryStream(pkcs7)).GetCertChain()[0].Thumbprint);
+
+            Assert.Equal(caCert.Thumbprint, EbCertChainVerifier.GetInstance(chain).GetVerifiedIssuerCert(goodCert, true).Thumbprint);
+            X509Certificate stranger = TestPki.Issue("CN=Other,O=Test,C=JP", key, TestPki.Issue("CN=Other CA,O=Test,C=JP", key, null, null, ca: true), key.Private);
+            Assert.ThrowsAny<Exception>(() => EbCertChainVerifier.GetInstance(chain).GetVerifiedIssuerCert(new X509Certificate2(stranger.GetEncoded()), true));
+        }
+
+        [Fact]
+        public void ReadsTheFieldsOfACertificate()
+        {
+            X509Certificate2 cert = new X509Certificate2(good.GetEncoded());
+            EbCertificateProfile profile = EbCertificateProfile.GetInstance(cert);
+
+            Assert.Equal(new SubjectKeyIdentifierStructure(ca.GetPublicKey()).GetKeyIdentifier(), profile.GetAuthorityKeyIdentifier().GetKeyIdentifier());
+            Assert.Equal(new SubjectKeyIdentifierStructure(key.Public).GetKeyIdentifier(), profile.GetSubjectKeyIdentifier().GetKeyIdentifier());
+            Assert.Equal("JP", profile.GetSubjectCountryName());
+            Assert.Equal("Good", profile.GetSubjectCommonName());
+            Assert.Null(profile.GetSubjectAltName());
+
+            EbX509Certificate x509 = new EbX509Certificate(cert);
+            x509.CheckValidity();
+            x509.Verify(new X509Certificate2(ca.GetEncoded()).PublicKey);
+            Assert.True(EbX509Utils.IsSelfSigned(new X509Certificate2(ca.GetEncoded())));
+            Assert.False(EbX509Utils.IsSelfSigned(cert));
+
+            ComponentException failure = Assert.Throws<ComponentException>(() =>
+                ((EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance()).VerifyCert(revoked.GetEncoded()));
+            Assert.Equal("証明書失効リストに証明書が登録されています。(1014)", jp.or.telredor.ebidfw.common.utility.VerifyCertResult.CreateThrowableMessage(failure));
         }
     }
 }
