@@ -3,11 +3,6 @@ using System.IO;
 using System.Text;
 using jp.or.telredor.ebidfw.common.exception;
 using jp.or.telredor.ebidfw.common.utility.crypto;
-using Org.BouncyCastle.Asn1.Pkcs;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Pkcs;
-using Org.BouncyCastle.X509;
 using Xunit;
 
 namespace Security.Tests
@@ -105,13 +100,8 @@ namespace Security.Tests
         {
             EbEncryptionUtils utils = service.GetEncryptionUtils();
             byte[] key = utils.GetSymmetricKey("AES", 128);
-            RsaPrivateCrtKeyParameters privateKey = (RsaPrivateCrtKeyParameters)TestEnvironment.CardKey.Private;
-            byte[] publicKey = new RsaPublicKeyStructure(privateKey.Modulus, privateKey.PublicExponent).GetDerEncoded();
-            byte[] privateDer = new RsaPrivateKeyStructure(privateKey.Modulus, privateKey.PublicExponent, privateKey.Exponent,
-                privateKey.P, privateKey.Q, privateKey.DP, privateKey.DQ, privateKey.QInv).GetDerEncoded();
-
-            byte[] wrapped = utils.Encrypt(key, publicKey, "RSA");
-            Assert.Equal(key, utils.Decrypt(wrapped, privateDer, "RSA"));
+            byte[] wrapped = utils.Encrypt(key, TestEnvironment.CardKeyDer(false), "RSA");
+            Assert.Equal(key, utils.Decrypt(wrapped, TestEnvironment.CardKeyDer(true), "RSA"));
         }
     }
 }

@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Text;
 using jp.or.telredor.ebidfw.common.utility.crypto;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.X509;
 
 namespace Security.Tests
@@ -57,6 +60,15 @@ namespace Security.Tests
         internal static byte[] Der(X509Certificate cert)
         {
             return cert.GetEncoded();
+        }
+
+        /// <summary>The card key as the library takes it: RSAPublicKey and RSAPrivateKey DER.</summary>
+        internal static byte[] CardKeyDer(bool privateKey)
+        {
+            RsaPrivateCrtKeyParameters key = (RsaPrivateCrtKeyParameters)CardKey.Private;
+            return privateKey
+                ? new RsaPrivateKeyStructure(key.Modulus, key.PublicExponent, key.Exponent, key.P, key.Q, key.DP, key.DQ, key.QInv).GetDerEncoded()
+                : new RsaPublicKeyStructure(key.Modulus, key.PublicExponent).GetDerEncoded();
         }
     }
 }

@@ -2,9 +2,6 @@ using System;
 using System.Text;
 using jp.or.telredor.ebidfw.common.exception;
 using jp.or.telredor.ebidfw.common.utility.crypto;
-using Org.BouncyCastle.Asn1.Pkcs;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto.Parameters;
 using Xunit;
 
 namespace Security.Tests
@@ -118,17 +115,14 @@ namespace Security.Tests
         public void EncryptsForARecipientAndRestores()
         {
             byte[] data = Encoding.UTF8.GetBytes(document);
-            RsaPrivateCrtKeyParameters recipient = (RsaPrivateCrtKeyParameters)TestEnvironment.CardKey.Private;
-            syntax.InitEncrypt(data, new RsaPublicKeyStructure(recipient.Modulus, recipient.PublicExponent).GetDerEncoded());
+            syntax.InitEncrypt(data, TestEnvironment.CardKeyDer(false));
             byte[] encryptedData = syntax.GetEncryptedData();
             byte[] encryptedKey = syntax.GetEncryptedKeyInfo();
             Assert.Contains("http://www.w3.org/2001/04/xmlenc#", Text(encryptedData));
             Assert.Contains("<EncryptedKey", Text(encryptedKey));
 
             EbCryptoMessageSyntax receiver = ((EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance()).GetCryptoMessageSyntax();
-            byte[] privateDer = new RsaPrivateKeyStructure(recipient.Modulus, recipient.PublicExponent, recipient.Exponent,
-                recipient.P, recipient.Q, recipient.DP, recipient.DQ, recipient.QInv).GetDerEncoded();
-            byte[] key = service.GetEncryptionUtils().Decrypt(receiver.RestoreKeyInfo(encryptedKey), privateDer, "RSA");
+            byte[] key = service.GetEncryptionUtils().Decrypt(receiver.RestoreKeyInfo(encryptedKey), TestEnvironment.CardKeyDer(true), "RSA");
             Assert.Equal(data, receiver.RestoreEncryptedData(encryptedData, new CommonKey(key, null)));
         }
     }
