@@ -151,5 +151,15 @@ namespace Security.Tests
                 ((EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance()).VerifyCert(revoked.GetEncoded()));
             Assert.Equal("証明書失効リストに証明書が登録されています。(1014)", jp.or.telredor.ebidfw.common.utility.VerifyCertResult.CreateThrowableMessage(failure));
         }
+    
+        [Fact]
+        public void LooksUpEntriesOfAPropertiesFile()
+        {
+            EbCertificatePathProperties certs = EbCertificatePathProperties.GetInstance(EbCertificatePathProperties.Certs);
+            string key = EbMultiTrustProperties.EncodeDN(ca.SubjectDN.ToString(true, X509Name.RFC2253Symbols));
+
+            Assert.Equal("ca.cer", certs.Get(key, null));
+            Assert.Null(certs.Get("MISSING", null));
+        }
     }
 }

@@ -244,8 +244,13 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 		{
 			object val = null;
 
+			//属性定義ファイルから読み込んだ場合は、その登録情報を取得する。
+			if (mapEnvironment == null)
+			{
+				val = properties.GetEnvironment(argKey, argDefaultValue);
+			}
 			//メモリ上の証明書リポジトリ格納領域（メモリ上の登録情報）を取得する。
-			if (mapEnvironment.ContainsKey(argKey))
+			else if (mapEnvironment.ContainsKey(argKey))
 			{
 				val = mapEnvironment[argKey];
 			}
