@@ -17,6 +17,7 @@ namespace Security.Tests
     /// Certificates of the test CA, its CRL and the trust store (certs.properties, crls.properties)
     /// that names them by an absolute UrlPoint.
     /// </summary>
+    [Collection("installation")]
     public class CertificateTests
     {
         private static readonly X509Certificate ca = TestEnvironment.Ca;

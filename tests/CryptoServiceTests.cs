@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("installation")]
     public class CryptoServiceTests
     {
         private static readonly byte[] data = Encoding.UTF8.GetBytes("入札データ");

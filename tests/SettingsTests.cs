@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("installation")]
     public class SettingsTests
     {
         public SettingsTests()

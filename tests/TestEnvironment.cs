@@ -7,13 +7,14 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.X509;
+using Xunit;
 
 namespace Security.Tests
 {
     /// <summary>
     /// The installation the tests run in: a test CA, the card (a PKCS#12 file for the card stand-in)
     /// and ebid.properties next to the library DLL, written once before the library reads its settings,
-    /// and removed when the test process ends.
+    /// and removed when the tests are done.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -36,19 +37,21 @@ namespace Security.Tests
                 "EbUsefulEncryptionFactory.EncryptionUtilsClassName=jp.or.telredor.ebidfw.common.utility.crypto.EbDefaultEncryptionUtils|" + Path.Combine(LibraryDir, "EbDefaultEncryptionUtils.dll"),
                 "EbDefaultEncryptionUtils.Pkcs12File=" + card,
                 "Test.Japanese=" + JapaneseValue);
-            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
-            {
-                foreach (string name in new[] { "ebid", "certs", "crls" })
-                {
-                    File.Delete(Path.Combine(LibraryDir, name + ".properties"));
-                }
-                Directory.Delete(Temp, true);
-            };
         }
 
         /// <summary>Makes sure the installation is in place before a test touches the library.</summary>
         internal static void Ensure()
         {
+        }
+
+        /// <summary>Removes the installation.</summary>
+        internal static void Remove()
+        {
+            foreach (string name in new[] { "ebid", "certs", "crls" })
+            {
+                File.Delete(Path.Combine(LibraryDir, name + ".properties"));
+            }
+            Directory.Delete(Temp, true);
         }
 
         /// <summary>Writes a settings file (Shift_JIS) next to the library DLL.</summary>
@@ -70,5 +73,24 @@ namespace Security.Tests
                 ? new RsaPrivateKeyStructure(key.Modulus, key.PublicExponent, key.Exponent, key.P, key.Q, key.DP, key.DQ, key.QInv).GetDerEncoded()
                 : new RsaPublicKeyStructure(key.Modulus, key.PublicExponent).GetDerEncoded();
         }
+    }
+
+    /// <summary>The installation shared by every test class, removed after the last test.</summary>
+    public sealed class Installation : IDisposable
+    {
+        public Installation()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        public void Dispose()
+        {
+            TestEnvironment.Remove();
+        }
+    }
+
+    [CollectionDefinition("installation")]
+    public class InstallationCollection : ICollectionFixture<Installation>
+    {
     }
 }

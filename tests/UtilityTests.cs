@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("installation")]
     public class UtilityTests
     {
         private const string bid = "<ROOT><ITEM id=\"a\"><DATA>データ</DATA><VIEW>表示</VIEW></ITEM><NAME>入札</NAME></ROOT>";

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("installation")]
     public class XmlSignatureTests
     {
         private const string document = "<bid><item no=\"1\">入札金額 1000</item></bid>";
