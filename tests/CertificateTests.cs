@@ -41,11 +41,6 @@ namespace Security.Tests
                 EbMultiTrustProperties.EncodeDN("C=JP,O=Test,CN=CRL1") + "=ca.crl");
         }
 
-        public CertificateTests()
-        {
-            TestEnvironment.Ensure();
-        }
-
         [Fact]
         public void ChecksACertificateAgainstACrlAddress()
         {

@@ -15,7 +15,6 @@ namespace Security.Tests
 
         public CryptoServiceTests()
         {
-            TestEnvironment.Ensure();
             service = (EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance();
         }
 
@@ -35,7 +34,7 @@ namespace Security.Tests
         {
             service.SetPin(TestEnvironment.Pin);
             byte[] cert = service.GetCertificate();
-            Assert.Equal(TestEnvironment.Der(TestEnvironment.Card), cert);
+            Assert.Equal(TestEnvironment.Card.GetEncoded(), cert);
 
             byte[] signature = service.Sign(data);
             EbEncryptionUtils utils = service.GetEncryptionUtils();

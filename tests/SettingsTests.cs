@@ -8,11 +8,6 @@ namespace Security.Tests
     [Collection("installation")]
     public class SettingsTests
     {
-        public SettingsTests()
-        {
-            TestEnvironment.Ensure();
-        }
-
         [Fact]
         public void ReadsShiftJisSettingsNextToTheLibrary()
         {

@@ -39,7 +39,7 @@ namespace Security.Tests
                 "Test.Japanese=" + JapaneseValue);
         }
 
-        /// <summary>Makes sure the installation is in place before a test touches the library.</summary>
+        /// <summary>Makes sure the installation is in place (runs the static constructor).</summary>
         internal static void Ensure()
         {
         }
@@ -58,11 +58,6 @@ namespace Security.Tests
         internal static void WriteSettings(string baseName, params string[] lines)
         {
             File.WriteAllLines(Path.Combine(LibraryDir, baseName + ".properties"), lines, Encoding.GetEncoding("shift_jis"));
-        }
-
-        internal static byte[] Der(X509Certificate cert)
-        {
-            return cert.GetEncoded();
         }
 
         /// <summary>The card key as the library takes it: RSAPublicKey and RSAPrivateKey DER.</summary>

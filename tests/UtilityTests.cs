@@ -27,11 +27,6 @@ namespace Security.Tests
                 "<xsl:template match=\"/\"><OUT><xsl:value-of select=\"/ROOT/NAME\"/></OUT></xsl:template></xsl:stylesheet>");
         }
 
-        public UtilityTests()
-        {
-            TestEnvironment.Ensure();
-        }
-
         [Fact]
         public void ParsesSerializesAndSeeksXml()
         {

@@ -12,11 +12,10 @@ namespace Security.Tests
         private const string document = "<bid><item no=\"1\">入札金額 1000</item></bid>";
         private readonly EbDefaultUsefulEncryption service;
         private readonly EbCryptoMessageSyntax syntax;
-        private readonly byte[] cert = TestEnvironment.Der(TestEnvironment.Card);
+        private readonly byte[] cert = TestEnvironment.Card.GetEncoded();
 
         public XmlSignatureTests()
         {
-            TestEnvironment.Ensure();
             service = (EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance();
             service.SetPin(TestEnvironment.Pin);
             syntax = service.GetCryptoMessageSyntax();

@@ -21,11 +21,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto.x509extentions
             {
                 return Asn1Object.FromByteArray(Asn1OctetString.GetInstance(Asn1Object.FromByteArray(argExtensionValue)).GetOctets());
             }
-            catch (IOException)
-            {
-                throw;
-            }
-            catch (Exception e)
+            catch (Exception e) when (!(e is IOException))
             {
                 throw new IOException(e.Message, e);
             }
