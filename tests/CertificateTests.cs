@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using jp.or.telredor.ebidfw.common.exception;
 using jp.or.telredor.ebidfw.common.utility.crypto;
+using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Security.Certificates;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Extension;
@@ -143,11 +147,41 @@ namespace Security.Tests
             Assert.True(EbX509Utils.IsSelfSigned(new X509Certificate2(ca.GetEncoded())));
             Assert.False(EbX509Utils.IsSelfSigned(cert));
 
+            EbX509CRL crl = new EbX509CRL(File.ReadAllBytes(crlFile));
+            Assert.InRange(DateTime.UtcNow, crl.GetThisUpdate(), crl.GetNextUpdate());
+            Assert.Equal("C=JP,O=Test,CN=Test CA", crl.GetIssuerDN().ToString());
+            Assert.True(crl.GetNonCriticalExtensionOIDs().Contains(X509Extensions.CrlNumber.Id));
+            Assert.True(crl.IsRevoked(new X509Certificate2(revoked.GetEncoded())));
+            Assert.False(crl.IsRevoked(cert));
+            crl.Verify(new X509Certificate2(ca.GetEncoded()).PublicKey);
+            Assert.ThrowsAny<Exception>(() => crl.Verify(cert.PublicKey));
+
             ComponentException failure = Assert.Throws<ComponentException>(() =>
                 ((EbDefaultUsefulEncryption)EbUsefulEncryptionFactory.GetInstance()).VerifyCert(revoked.GetEncoded()));
             Assert.Equal("証明書失効リストに証明書が登録されています。(1014)", jp.or.telredor.ebidfw.common.utility.VerifyCertResult.CreateThrowableMessage(failure));
         }
     
+        [Fact]
+        public void ReadsTheRegistrationExtensionOfACorporateCertificate()
+        {
+            string registrar = X509Name.GetInstance(Asn1Object.FromByteArray(new X500DistinguishedName(
+                "CN=Registrar of Tokyo Legal Affairs Bureau, OU=Ministry of Justice, O=Japanese Government, C=JP").RawData)).ToString();
+            X509Certificate registrarCa = TestPki.Issue(registrar, key, null, null, ca: true);
+            DerSequence registration = new DerSequence(new DerTaggedObject(0, new DerUtf8String("株式会社テスト")),
+                new DerTaggedObject(1, new DerPrintableString("0100-01-000001")), new DerTaggedObject(3, new DerUtf8String("入札 太郎")));
+            X509Certificate2 cert = new X509Certificate2(TestPki.Issue("CN=Taro,C=JP", key, registrarCa, key.Private,
+                more: generator => generator.AddExtension("1.2.392.100300.1.1.3", false, registration)).GetEncoded());
+            EbCertificateProfile profile = EbCertificateProfile.GetInstance(cert);
+
+            Assert.True(profile.IsMojCertificate());
+            Assert.Equal("株式会社テスト", profile.GetSubjectCorporateName());
+            Assert.Equal("0100-01-000001", profile.GetSubjectRegisteredNumber());
+            Assert.Equal("入札 太郎", profile.GetSubjectCommonName());
+            Assert.Equal("JP", profile.GetSubjectCountryName());
+            Assert.Equal("Japanese Government", profile.GetOrganizationName());
+            Assert.Empty(profile.GetDebugList());
+        }
+
         [Fact]
         public void LooksUpEntriesOfAPropertiesFile()
         {
@@ -156,6 +190,44 @@ namespace Security.Tests
 
             Assert.Equal("ca.cer", certs.Get(key, null));
             Assert.Null(certs.Get("MISSING", null));
+        }
+
+        [Fact]
+        public void LooksUpCaCertificatesAndCrlsInMemory()
+        {
+            // The CA renews its key: a new self-signed certificate and a link certificate signed by the old key.
+            X509Certificate2 caCert = new X509Certificate2(ca.GetEncoded());
+            X509Certificate2 newCa = new X509Certificate2(TestPki.Issue("CN=Test CA,O=Test,C=JP", key, null, null, ca: true).GetEncoded());
+            X509Certificate2 link = new X509Certificate2(TestPki.Issue("CN=Test CA,O=Test,C=JP", key, ca, caKey, ca: true).GetEncoded());
+            X509Certificate2 child = new X509Certificate2(TestPki.Issue("CN=Child,O=Test,C=JP", key, ca, caKey).GetEncoded());
+            X509Certificate2 newChild = new X509Certificate2(TestPki.Issue("CN=New Child,O=Test,C=JP", key, DotNetUtilities.FromX509Certificate(newCa), key.Private).GetEncoded());
+            X509Crl crl = TestPki.Crl(ca, caKey);
+            EbCertificatePathProperties tool = EbCertificatePathProperties.GetInstance(EbCertificatePathProperties.Tool);
+            EbCertificatePathProperties certs = EbCertificatePathProperties.GetInstance(EbCertificatePathProperties.Certs,
+                tool.CreateProperties(Entries(tool.GetObject(new List<object> { caCert, newCa, link }))));
+            EbCertificatePathProperties crls = EbCertificatePathProperties.GetInstance(EbCertificatePathProperties.Crls,
+                tool.CreateProperties(Entries(tool.GetObject(new List<object> { crl }))));
+            string caDN = ca.SubjectDN.ToString(true, X509Name.RFC2253Symbols);
+
+            Assert.Same(caCert, certs.LoadCert(certs.GetUri(child)));
+            Assert.Same(newCa, Assert.Single(certs.GetForwardCertificate(caDN, newChild.Extensions, "")));
+            Assert.Same(link, Assert.Single(certs.GetReverseCertificate(caDN, caCert.Extensions, EbCertificatePathProperties.Link)));
+            Assert.Same(link, Assert.Single(certs.GetForwardLinkCerts(caDN, newChild.Extensions, EbCertificatePathProperties.LinkNewWithOld)));
+            Assert.Empty(certs.GetForwardLinkCerts(caDN, newChild.Extensions, EbCertificatePathProperties.LinkOldWithNew));
+            Assert.Same(crl, crls.LoadCRL(crls.GetUri(child)));
+            Assert.Same(crl, Assert.Single(crls.GetCurrentCRL(caDN, caCert.Extensions, "")));
+            Assert.Same(crl, Assert.Single(crls.GetForwardCRL(caDN, null, "")));
+            Assert.Null(crls.LoadCRL(crls.GetUri(caDN)));
+        }
+
+        private static IEnumerator Entries(ICollection<Dictionary<string, object>> items)
+        {
+            Hashtable table = new Hashtable();
+            foreach (Dictionary<string, object> item in items)
+            {
+                table.Add(table.Count, item);
+            }
+            return table.GetEnumerator();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Security.Tests
 
         /// <summary>A certificate for <paramref name="subjectKey"/>, self-signed when <paramref name="issuer"/> is null.</summary>
         internal static X509Certificate Issue(string subject, AsymmetricCipherKeyPair subjectKey, X509Certificate issuer, AsymmetricKeyParameter issuerKey,
-            bool ca = false, GeneralNames crlPoint = null, DateTime? notAfter = null, string algorithm = "SHA256withRSA")
+            bool ca = false, GeneralNames crlPoint = null, DateTime? notAfter = null, string algorithm = "SHA256withRSA", Action<X509V3CertificateGenerator> more = null)
         {
             X509V3CertificateGenerator generator = new X509V3CertificateGenerator();
             generator.SetSerialNumber(BigInteger.ValueOf(serial++));
@@ -51,6 +51,7 @@ namespace Security.Tests
                 DistributionPoint point = new DistributionPoint(new DistributionPointName(crlPoint), null, null);
                 generator.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] { point }));
             }
+            more?.Invoke(generator);
             return generator.Generate(new Asn1SignatureFactory(algorithm, issuerKey ?? subjectKey.Private, random));
         }
 
