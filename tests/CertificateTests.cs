@@ -140,6 +140,12 @@ namespace Security.Tests
             Assert.Equal("JP", profile.GetSubjectCountryName());
             Assert.Equal("Good", profile.GetSubjectCommonName());
             Assert.Null(profile.GetSubjectAltName());
+            GeneralNames altName = new GeneralNames(new GeneralName(new X509Name("CN=Alt Name,O=Alt,C=JP")));
+            EbCertificateProfile alt = EbCertificateProfile.GetInstance(new X509Certificate2(TestPki.Issue("CN=Holder,O=Test,C=JP", key, ca, caKey,
+                more: generator => generator.AddExtension(X509Extensions.SubjectAlternativeName, false, altName)).GetEncoded()));
+            Assert.Single(alt.GetSubjectAltName().GetGeneralNames().GetDirectoryName());
+            Assert.Equal("Alt Name", alt.GetSubjectCommonName());
+            Assert.Equal("Alt", alt.GetSubjectCorporateName());
 
             EbX509Certificate x509 = new EbX509Certificate(cert);
             x509.CheckValidity();
