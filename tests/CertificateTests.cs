@@ -25,6 +25,7 @@ namespace Security.Tests
     public class CertificateTests
     {
         private static readonly X509Certificate ca = TestEnvironment.Ca;
+        private static readonly X509Certificate2 caCert = new X509Certificate2(ca.GetEncoded());
         private static readonly AsymmetricKeyParameter caKey = TestEnvironment.CaKey.Private;
         private static readonly GeneralNames crlDirectory = new GeneralNames(new GeneralName(new X509Name("CN=CRL1,O=Test,C=JP")));
         private static readonly AsymmetricCipherKeyPair key = TestEnvironment.CardKey;
@@ -115,7 +116,6 @@ namespace Security.Tests
         [Fact]
         public void BuildsAndChecksACaChain()
         {
-            X509Certificate2 caCert = new X509Certificate2(ca.GetEncoded());
             X509Certificate2 goodCert = new X509Certificate2(good.GetEncoded());
             EbCertChain chain = EbCertChain.CreateInstance(new MemoryStream(ca.GetEncoded()));
 
@@ -149,8 +149,8 @@ namespace Security.Tests
 
             EbX509Certificate x509 = new EbX509Certificate(cert);
             x509.CheckValidity();
-            x509.Verify(new X509Certificate2(ca.GetEncoded()).PublicKey);
-            Assert.True(EbX509Utils.IsSelfSigned(new X509Certificate2(ca.GetEncoded())));
+            x509.Verify(caCert.PublicKey);
+            Assert.True(EbX509Utils.IsSelfSigned(caCert));
             Assert.False(EbX509Utils.IsSelfSigned(cert));
 
             EbX509CRL crl = new EbX509CRL(File.ReadAllBytes(crlFile));
@@ -159,7 +159,7 @@ namespace Security.Tests
             Assert.True(crl.GetNonCriticalExtensionOIDs().Contains(X509Extensions.CrlNumber.Id));
             Assert.True(crl.IsRevoked(new X509Certificate2(revoked.GetEncoded())));
             Assert.False(crl.IsRevoked(cert));
-            crl.Verify(new X509Certificate2(ca.GetEncoded()).PublicKey);
+            crl.Verify(caCert.PublicKey);
             Assert.ThrowsAny<Exception>(() => crl.Verify(cert.PublicKey));
 
             ComponentException failure = Assert.Throws<ComponentException>(() =>
@@ -202,7 +202,6 @@ namespace Security.Tests
         public void LooksUpCaCertificatesAndCrlsInMemory()
         {
             // The CA renews its key: a new self-signed certificate and a link certificate signed by the old key.
-            X509Certificate2 caCert = new X509Certificate2(ca.GetEncoded());
             X509Certificate2 newCa = new X509Certificate2(TestPki.Issue("CN=Test CA,O=Test,C=JP", key, null, null, ca: true).GetEncoded());
             X509Certificate2 link = new X509Certificate2(TestPki.Issue("CN=Test CA,O=Test,C=JP", key, ca, caKey, ca: true).GetEncoded());
             X509Certificate2 child = new X509Certificate2(TestPki.Issue("CN=Child,O=Test,C=JP", key, ca, caKey).GetEncoded());
