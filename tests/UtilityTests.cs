@@ -40,6 +40,7 @@ namespace Security.Tests
             }
 
             string serialized = XmlUtils.SerializeXmlToString(document, "UTF-8", true);
+            Assert.StartsWith("<ROOT>", serialized);
             Assert.Contains("<NAME>入札</NAME>", serialized);
             Assert.StartsWith("<ROOT>", Encoding.UTF8.GetString(XmlUtils.StripXmlHeader(XmlUtils.SerializeXml(document, "UTF-8", false))));
 
@@ -47,6 +48,15 @@ namespace Security.Tests
             copy.DocumentElement.AppendChild(XmlUtils.CreateElementWithText(copy, "ADDED", "追加"));
             Assert.Equal("追加", XmlUtils.GetTextByTagName(copy.DocumentElement, "ADDED"));
             Assert.Null(XmlUtils.SeekElementByTagName(document, "ADDED"));
+
+            // a declared UTF-8 document written in Shift_JIS, read back and copied
+            XmlDocument declared = XmlUtils.CreateDocument("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + bid);
+            byte[] shiftJis = XmlUtils.SerializeXml(declared, "Shift_JIS", false);
+            Assert.Equal("UTF-8", ((XmlDeclaration)declared.FirstChild).Encoding);
+            XmlDocument readBack = XmlUtils.CreateDocument(shiftJis);
+            Assert.Equal("Shift_JIS", ((XmlDeclaration)readBack.FirstChild).Encoding);
+            Assert.Equal(declared.DocumentElement.OuterXml, readBack.DocumentElement.OuterXml);
+            Assert.Equal(declared.DocumentElement.OuterXml, XmlUtils.DeepCopy(readBack).DocumentElement.OuterXml);
 
             Assert.Equal("ITEM", XmlUtils.SeekElementByAttribute(document.DocumentElement, "id", "a").Name);
             Assert.Equal("データ", XmlUtils.GetTextData(XmlUtils.SeekElementByTagName(document.DocumentElement, "DATA")));

@@ -44,6 +44,12 @@ namespace Security.Tests
             byte[] changed = Encoding.UTF8.GetBytes(Text(signed).Replace("1000", "9000"));
             Assert.False(syntax.VerifySignedData(changed, cert, false));
             Assert.Null(syntax.RestoreSignedData());
+
+            // the content of a CDATA section is signed as text
+            byte[] cdata = Sign("<Bid><Price><![CDATA[1000]]></Price></Bid>");
+            Assert.True(syntax.VerifySignedData(cdata, cert, false));
+            changed = Encoding.UTF8.GetBytes(Text(cdata).Replace("<![CDATA[1000]]>", "<![CDATA[9999]]>"));
+            Assert.False(syntax.VerifySignedData(changed, cert, false));
         }
 
         [Fact]

@@ -81,8 +81,8 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 
 		public void Recursive(XmlNode argNode)
 		{
-			// Only elements and text are emitted; comments, processing instructions, CDATA and
-			// whitespace nodes are dropped without output.
+			// Only elements, text and CDATA (escaped as text) are emitted; comments, processing
+			// instructions and whitespace nodes are dropped without output.
 			XmlNodeType type = argNode.NodeType;
 
 			switch (type)
@@ -110,6 +110,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 					EndElement(name);
 					break;
 				case XmlNodeType.Text:
+				case XmlNodeType.CDATA:
 					string value = argNode.Value;
 
 					if (value != null)

@@ -217,6 +217,12 @@ namespace jp.or.telredor.ebidfw.common.utility.xml {
 				settings.ConformanceLevel       = ConformanceLevel.Fragment;
 
 				XmlWriter       xmlWriter = XmlWriter.Create(os, settings);
+				// A declaration is written from a copy that names the output encoding, so the
+				// bytes and the declaration agree and the caller's document stays unchanged.
+				if(document.FirstChild is XmlDeclaration){
+					document = (XmlDocument)document.CloneNode(true);
+					((XmlDeclaration)document.FirstChild).Encoding = encode;
+				}
 				document.WriteTo(xmlWriter);
 				xmlWriter.Flush();
 				xmlWriter.Close();
@@ -300,8 +306,8 @@ namespace jp.or.telredor.ebidfw.common.utility.xml {
 					settings.Encoding           = new UTF8Encoding(false);	// UTF-8文字コードを指定する際、BOMの付加を抑制
 				}
 				settings.Indent                 = doIndent;
-				// The element form omits the XML declaration; the document form keeps whatever
-				// declaration node the document holds.
+				// The element form omits the XML declaration; the document form writes the
+				// document's declaration with the output encoding.
 				settings.OmitXmlDeclaration     = true;
 				settings.ConformanceLevel       = ConformanceLevel.Fragment;
 
