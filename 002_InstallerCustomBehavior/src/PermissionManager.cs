@@ -34,7 +34,7 @@ namespace InstallerCustomBehavior
         {
             FileSystemAccessRule fileSystemAccessRule = new FileSystemAccessRule(
                 new NTAccount(permission),
-                FileSystemRights.FullControl,
+                FileSystemRights.Modify,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                 PropagationFlags.None,
                 AccessControlType.Allow);
