@@ -141,8 +141,12 @@ namespace Security.Tests
             Assert.Equal("Good", profile.GetSubjectCommonName());
             Assert.Null(profile.GetSubjectAltName());
             GeneralNames altName = new GeneralNames(new GeneralName(new X509Name("CN=Alt Name,O=Alt,C=JP")));
-            EbCertificateProfile alt = EbCertificateProfile.GetInstance(new X509Certificate2(TestPki.Issue("CN=Holder,O=Test,C=JP", key, ca, caKey,
-                more: generator => generator.AddExtension(X509Extensions.SubjectAlternativeName, false, altName)).GetEncoded()));
+            X509Certificate2 holder = new X509Certificate2(TestPki.Issue("CN=Holder,O=Test,C=JP", key, ca, caKey, more: generator =>
+            {
+                generator.AddExtension(X509Extensions.SubjectAlternativeName, false, altName);
+                generator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(KeyPurposeID.IdKPClientAuth));
+            }).GetEncoded());
+            EbCertificateProfile alt = EbCertificateProfile.GetInstance(holder);
             Assert.Single(alt.GetSubjectAltName().GetGeneralNames().GetDirectoryName());
             Assert.Equal("Alt Name", alt.GetSubjectCommonName());
             Assert.Equal("Alt", alt.GetSubjectCorporateName());
@@ -150,6 +154,9 @@ namespace Security.Tests
             EbX509Certificate x509 = new EbX509Certificate(cert);
             x509.CheckValidity();
             x509.Verify(caCert.PublicKey);
+            Assert.Null(x509.GetExtensionValue(X509Extensions.ExtendedKeyUsage.Id));
+            Assert.Null(x509.GetExtendedKeyUsage());
+            Assert.Equal(new[] { KeyPurposeID.IdKPClientAuth.Id }, new EbX509Certificate(holder).GetExtendedKeyUsage());
             Assert.True(EbX509Utils.IsSelfSigned(caCert));
             Assert.False(EbX509Utils.IsSelfSigned(cert));
 

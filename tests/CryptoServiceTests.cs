@@ -40,6 +40,8 @@ namespace Security.Tests
             EbEncryptionUtils utils = service.GetEncryptionUtils();
             Assert.True(utils.Verify(data, signature, "SHA256withRSA", cert));
             Assert.False(utils.Verify(Encoding.UTF8.GetBytes("改ざん"), signature, "SHA256withRSA", cert));
+            Assert.True(service.Verify(data, signature, cert));
+            Assert.False(service.Verify(Encoding.UTF8.GetBytes("改ざん"), signature, cert));
         }
 
         [Fact]
@@ -89,6 +91,7 @@ namespace Security.Tests
             Assert.Throws<Org.BouncyCastle.Security.NoSuchAlgorithmException>(() => utils.Encrypt(data, aes, "Blowfish"));
 
             byte[] encrypted = service.Encrypt(data, aes, "AES");
+            Assert.NotEqual(encrypted, service.Encrypt(data, aes, "AES"));
             byte[] cipher = new byte[encrypted.Length - 16];
             Array.Copy(encrypted, 16, cipher, 0, cipher.Length);
             Array.Copy(encrypted, 0, iv, 0, 16);

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using jp.or.telredor.ebidfw.common.exception;
 using jp.or.telredor.ebidfw.common.utility.crypto;
 using Xunit;
@@ -96,16 +98,31 @@ namespace Security.Tests
         {
             byte[] file = { 0, 1, 2, 250, 255 };
             syntax.InitSign(file);
-            byte[] signed = syntax.GetOriginalSignedData("tender.pdf");
+            byte[] signed = syntax.GetOriginalSignedData("tender \"A&B\".pdf");
 
             Assert.True(syntax.VerifyOriginalSignedData(signed, cert, false));
             Assert.Equal(file, syntax.RestoreOriginalSignedData());
-            Assert.Equal("tender.pdf", syntax.GetOriginalSignedDataId());
+            Assert.Equal("tender \"A&B\".pdf", syntax.GetOriginalSignedDataId());
         }
 
         [Fact]
         public void SignsWithAKeyMadeOnTheSpot()
         {
+            // without a key length in applet-local-sign.properties the key is as long as the table asks
+            string settings = Path.Combine(TestEnvironment.LibraryDir, "applet-local-sign.properties");
+            string shipped = File.ReadAllText(settings);
+            File.WriteAllText(settings, "publicAlgorithm=RSA");
+            try
+            {
+                EbAppletLocalEncryptionUtils defaults = new EbAppletLocalEncryptionUtils();
+                defaults.GenerateKeyPair();
+                Assert.Equal(2048, defaults.GetPublicKey().Modulus.BitLength);
+            }
+            finally
+            {
+                File.WriteAllText(settings, shipped);
+            }
+
             EbAppletLocalEncryptionUtils local = new EbAppletLocalEncryptionUtils();
             local.GenerateKeyPair();
             EbAlgorithmUtils algorithms = new EbAlgorithmUtils();
@@ -115,6 +132,16 @@ namespace Security.Tests
             EbXMLDomVerifier verifier = new EbXMLDomVerifier(local, algorithms, false);
             Assert.True(verifier.Verify(signed, null));
             Assert.Contains("入札金額 1000", Text(verifier.GetObjectData()));
+
+            // the key in the document is not trusted: only the key the verifier holds counts,
+            // and a key value without an X509Certificate element is read
+            EbAppletLocalEncryptionUtils other = new EbAppletLocalEncryptionUtils();
+            other.GenerateKeyPair();
+            Assert.False(new EbXMLDomVerifier(other, algorithms, false).Verify(signed, null));
+            EbAppletLocalEncryptionUtils receiver = new EbAppletLocalEncryptionUtils();
+            receiver.SetPublicKey(local.GetPublicKey());
+            byte[] keyValueOnly = Encoding.UTF8.GetBytes(Regex.Replace(Text(signed), "<X509Data>.*</X509Data>", ""));
+            Assert.True(new EbXMLDomVerifier(receiver, algorithms, false).Verify(keyValueOnly, null));
         }
 
         [Fact]

@@ -87,8 +87,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 		/// <returns>IV</returns>
 		public static byte[] CreateIV(byte[] argDataBytes, EbAlgorithmDefine argAlgorithmDefine)
 		{
-			// The IV is taken from the tail of a SHA-256 digest of the data, so the same data
-			// always gives the same IV. An ivSize above 32 would make Array.Copy throw.
+			// The IV is random for every call; the callers send it in front of the cipher text.
 			int ivSize = argAlgorithmDefine.GetIvSize();
 
 			// アルゴリズム定義にIVの指定がなければ
@@ -97,12 +96,10 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 				return null;
 			}
 
-			// メッセージダイジェストを取得
-			byte[] hiddenDataBytes = HashAlgorithm.Create("SHA-256").ComputeHash(argDataBytes);
 			// IVを作成
 			byte[] iv = new byte[ivSize];
 			// IVを取得
-			Array.Copy(hiddenDataBytes, hiddenDataBytes.Length - ivSize, iv, 0, ivSize);
+			RandomNumberGenerator.Create().GetBytes(iv);
 
 			// IVを返却
 			return iv;

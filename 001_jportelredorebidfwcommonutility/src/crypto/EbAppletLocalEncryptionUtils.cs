@@ -326,7 +326,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 				SetPublicAlgorithm(keypairGenerateAlgorithmMap[KeyPublicAlgorithm]);
 			}
 
-			publicKeyLength = 1024;
+			publicKeyLength = 2048;
 			if (keypairGenerateAlgorithmMap.ContainsKey(KeyPublicKeyLength) && !("").Equals(keypairGenerateAlgorithmMap[KeyPublicKeyLength]))
 			{
 				// A non-numeric value makes int.Parse throw FormatException, which stops loading.

@@ -415,10 +415,24 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
         /// <param name="argPlainData">検証元データ</param>
         /// <param name="argSignedData">署名</param>
         /// <param name="argSenderCert">送信者の証明書</param>
-        /// <returns>常にtrue</returns>
+        /// <returns>署名アルゴリズムのいずれかで検証に成功すればtrue</returns>
         public bool Verify(byte[] argPlainData, byte[] argSignedData, byte[] argSenderCert)
         {
-            return true;
+            try
+            {
+                foreach (EbAlgorithmDefine algFine in algorithmUtils.GetSignAlgorithmList())
+                {
+                    if (encryptionUtils.Verify(argPlainData, argSignedData, algFine.GetAlgorithm(), argSenderCert))
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                throw CreateException("" + argSenderCert, e);
+            }
+            return false;
         }
 
         /// <summary>

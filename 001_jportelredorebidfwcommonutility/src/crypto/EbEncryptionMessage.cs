@@ -202,7 +202,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
         internal Dictionary<string, string> messageMap;
         internal Dictionary<string, int> codeMap;
 
-        static EbEncryptionMessage msg;
+        static volatile EbEncryptionMessage msg;
         static object thislock = new object();
 
         /// <summary>
@@ -355,8 +355,8 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
         }
 
         /// <summary>
-        /// Double-checked lazy creation; msg is assigned before Init runs, so another thread can
-        /// pass the outer null check and use the maps before they are filled.
+        /// Double-checked lazy creation; msg is assigned only after Init has filled the maps, so
+        /// another thread that passes the outer null check sees them filled.
         /// </summary>
         public static string GetMessage(Exception argThrowable)
         {
@@ -366,8 +366,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                 {
                     if (msg == null)
                     {
-                        msg = new EbEncryptionMessage();
-                        msg.Init();
+                        EbEncryptionMessage created = new EbEncryptionMessage();
+                        created.Init();
+                        msg = created;
                     }
                 }
             }
@@ -382,8 +383,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                 {
                     if (msg == null)
                     {
-                        msg = new EbEncryptionMessage();
-                        msg.Init();
+                        EbEncryptionMessage created = new EbEncryptionMessage();
+                        created.Init();
+                        msg = created;
                     }
                 }
             }
@@ -398,8 +400,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                 {
                     if (msg == null)
                     {
-                        msg = new EbEncryptionMessage();
-                        msg.Init();
+                        EbEncryptionMessage created = new EbEncryptionMessage();
+                        created.Init();
+                        msg = created;
                     }
                 }
             }
@@ -414,8 +417,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                 {
                     if (msg == null)
                     {
-                        msg = new EbEncryptionMessage();
-                        msg.Init();
+                        EbEncryptionMessage created = new EbEncryptionMessage();
+                        created.Init();
+                        msg = created;
                     }
                 }
             }

@@ -293,11 +293,10 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
         /// </summary>
         /// <returns>証明書に指定されているすべてのextended key purpose object</returns>
         /// <exception cref="System.Exception"></exception>
-        public System.Collections.Generic.List<byte[]> GetExtendedKeyUsage()
+        public System.Collections.Generic.List<string> GetExtendedKeyUsage()
         {
-            // This cast assumes BouncyCastle returns a List of byte[]. A different runtime type
-            // throws InvalidCastException.
-            return (System.Collections.Generic.List<byte[]>)Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(certificate).GetExtendedKeyUsage();
+            // BouncyCastle gives the key purposes as OID strings, or null when the extension is absent.
+            return Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(certificate).GetExtendedKeyUsage()?.Cast<string>().ToList();
         }
 
         /// <summary>
@@ -354,10 +353,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
             Org.BouncyCastle.X509.X509Certificate nativeCert = Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(certificate);
             Org.BouncyCastle.Asn1.DerObjectIdentifier derOid = new Org.BouncyCastle.Asn1.DerObjectIdentifier(oid);
 
-            // An absent extension returns null from BouncyCastle, so this line throws instead of
-            // returning null. The bytes returned are the OCTET STRING wrapper, not the inner
-            // value.
-            return nativeCert.GetExtensionValue(derOid).GetEncoded();
+            // An absent extension gives null. The bytes returned are the OCTET STRING wrapper, not
+            // the inner value.
+            return nativeCert.GetExtensionValue(derOid)?.GetEncoded();
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 			// The Id "Res0" is fixed, so only one attached file can be referenced per signature.
 			tmpBuffer.Append("<Object Id=\"Res0\">");
 			tmpBuffer.Append("<Attach-file encoding=\"BASE64\" name=\"");
-			tmpBuffer.Append(id);
+			tmpBuffer.Append(System.Security.SecurityElement.Escape(id));
 			tmpBuffer.Append("\">");
 			tmpBuffer.Append("</Attach-file>");
 			tmpBuffer.Append("</Object>");

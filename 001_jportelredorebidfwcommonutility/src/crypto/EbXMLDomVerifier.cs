@@ -174,7 +174,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                 XmlElement signedInfoElement = (XmlElement)theSignature.GetElementsByTagName("SignedInfo").Item(0);
                 XmlElement signatureValueElement = (XmlElement)theSignature.GetElementsByTagName("SignatureValue").Item(0);
                 XmlElement keyInfoElement = (XmlElement)theSignature.GetElementsByTagName("KeyInfo").Item(0);
-                XmlNode cert = ((XmlElement)keyInfoElement.GetElementsByTagName("X509Certificate").Item(0)).ChildNodes.Item(0);
+                XmlNode cert = ((XmlElement)keyInfoElement.GetElementsByTagName("X509Certificate").Item(0))?.ChildNodes.Item(0);
                 XmlElement module = (XmlElement)keyInfoElement.GetElementsByTagName("Modulus").Item(0);
                 XmlElement exponent = (XmlElement)keyInfoElement.GetElementsByTagName("Exponent").Item(0);
 
@@ -304,11 +304,12 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                     {
                         isDigestVerify = encryptionUtils.Verify(signedInfoDigest, signatureValue, signatureMethodAlgorithm, x509Cert.RawData);
                     }
-                    else if (publicKey != null)
+                    else if (publicKey != null && encryptionUtils is EbAppletLocalEncryptionUtils)
                     {
-                        // 証明書が無い場合は公開鍵で署名を検証する
-                        EbAppletLocalEncryptionUtils ale = new EbAppletLocalEncryptionUtils();
-                        isDigestVerify = ale.Verify(signedInfoDigest, signatureValue, signatureMethodAlgorithm, publicKey);
+                        // 証明書が無い場合は、文書中の鍵値ではなく、このユーティリティが持つ公開鍵
+                        // （GenerateKeyPair または SetPublicKey）で署名を検証する
+                        EbAppletLocalEncryptionUtils ale = (EbAppletLocalEncryptionUtils)encryptionUtils;
+                        isDigestVerify = ale.GetPublicKey() != null && ale.Verify(signedInfoDigest, signatureValue, signatureMethodAlgorithm, ale.GetPublicKey());
                     }
                     else
                     {
