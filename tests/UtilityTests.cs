@@ -93,6 +93,12 @@ namespace Security.Tests
             Assert.Contains("<OUT>入札</OUT>", Encoding.UTF8.GetString(result.ToArray()));
 
             Assert.Contains("<OUT>入札</OUT>", XsltTransformer.Transform(stylesheet, Encoding.UTF8.GetBytes(bid), "UTF-8"));
+
+            // a transform that fails fails again on the retry for its own reason, the stylesheet read anew
+            string stop = Path.Combine(TestEnvironment.Temp, "stop.xslt");
+            File.WriteAllText(stop, "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">" +
+                "<xsl:template match=\"/\"><OUT><xsl:value-of select=\"no-bid()\"/></OUT></xsl:template></xsl:stylesheet>");
+            Assert.Contains("no-bid()", Assert.Throws<System.Xml.Xsl.XsltException>(() => XsltTransformer.Transform(stop, document)).Message);
         }
 
         [Fact]
@@ -103,6 +109,10 @@ namespace Security.Tests
 
             Assert.Equal("a&lt;b &amp; c", Encoding.UTF8.GetString(new EbXMLCanonicalizer().Canonicalize("a<b & c")));
             Assert.Equal(expected, Encoding.UTF8.GetString(new EbXMLCanonicalizer().Canonicalize(XmlUtils.CreateDocument(text).DocumentElement)));
+
+            MemoryStream serialized = new MemoryStream();
+            new EbXMLCanonicalizer().SerializeXmlRecursive(XmlUtils.CreateDocument(text).DocumentElement, serialized, "UTF-8");
+            Assert.Equal("x & y", XmlUtils.CreateDocument(serialized.ToArray()).DocumentElement.LastChild.PreviousSibling.InnerText);
         }
 
         [Fact]
@@ -116,6 +126,15 @@ namespace Security.Tests
             writer.OutputFinish();
 
             Assert.Equal("first", Encoding.UTF8.GetString(new Zipper(new MemoryStream(archive.ToArray(), false)).GetData()));
+
+            // an archive read through a writable stream is left as it was
+            MemoryStream readWrite = new MemoryStream();
+            readWrite.Write(archive.ToArray(), 0, (int)archive.Length);
+            readWrite.Position = 0;
+            Zipper reader = new Zipper(readWrite);
+            Assert.Equal("first", Encoding.UTF8.GetString(reader.GetData()));
+            reader.Close();
+            Assert.Equal(archive.ToArray(), readWrite.ToArray());
 
             MemoryStream onlyFolder = new MemoryStream();
             Zipper folderWriter = new Zipper(onlyFolder);
@@ -151,6 +170,14 @@ namespace Security.Tests
             List<byte[]> tbs = new EbDERDecoder(cert.GetSequence()[0]).GetSequence();
             Assert.Equal(TestEnvironment.Card.SerialNumber.ToString(), new EbDERDecoder(tbs[1]).GetInteger().ToString());
             Assert.Equal("1.2.840.113549.1.1.11", new EbDERDecoder(new EbDERDecoder(tbs[2]).GetSequence()[0]).GetObjectIdentifier());
+
+            // sequences inside another one, and a bit string with unused bits
+            byte[] pair = EbDEREncoder.Encode(EbDERDecoder.TagSequence, new List<byte[]> { sequence, sequence });
+            EbDERDecoder nested = new EbDERDecoder(EbDEREncoder.Encode(EbDERDecoder.TagSequence, new List<byte[]> { pair, sequence }));
+            nested.GetLength();
+            Assert.Equal(new List<byte[]> { sequence, sequence }, nested.GetSequenceArray());
+            Assert.Equal(items, nested.GetSequence());
+            Assert.Equal(new byte[] { 0xA0 }, new EbDERDecoder(new byte[] { 3, 2, 5, 0xA0 }).GetBitString());
         }
 
         [Fact]
@@ -163,6 +190,9 @@ namespace Security.Tests
             Assert.Equal("CN=CA 1,O=Test,C=JP", uri.GetDN());
             Assert.Equal("certificateRevocationList", uri.GetAttribute());
             Assert.False(EbLdapURI.IsLdapURI("http://localhost/"));
+            uri = new EbLdapURI("ldap://localhost/CN=CA%201,C=JP?certificateRevocationList%3Bbinary?base?(objectClass=*)");
+            uri.Parse();
+            Assert.Equal("certificateRevocationList;binary", uri.GetAttribute());
 
             Assert.Equal("CN=CA 1,O=TEST,C=JP", EbDNUtils.GetInstance().CanonicalDN(" cn = CA   1 , o=Test,C=JP"));
             List<List<string>> parts = DNUtils.SplitDN("CN=入札 太郎, OU=\"a,b\", C=JP");
@@ -191,7 +221,7 @@ namespace Security.Tests
             Assert.IsType<EncoderException>(bad.InnerException);
             Assert.Equal("0a0bff", jp.or.telredor.ebidfw.common.utility.Encoder.HexEncode(new byte[] { 10, 11, 255 }));
 
-            Assert.Equal("c-c", new EbUnicode().Convert("a-b", new[] { 'a', 'b' }, new[] { 'b', 'c' }));
+            Assert.Equal("b-c", new EbUnicode().Convert("a-b", new[] { 'a', 'b' }, new[] { 'b', 'c' }));
         }
 
         [Fact]

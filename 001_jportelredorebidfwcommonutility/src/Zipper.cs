@@ -17,6 +17,7 @@ namespace jp.or.telredor.ebidfw.common.utility
 		/// </summary>
 		private ZipOutputStream output;
 		private ZipInputStream input;
+		private bool packed = false;
 		private int bufferSize = 2 * 1024;
 		
 		/// <summary>
@@ -55,6 +56,7 @@ namespace jp.or.telredor.ebidfw.common.utility
 			// in the archive.
 			entry.IsUnicodeText = true;
 			
+			packed = true;
 			output.PutNextEntry(entry);
 			output.Write(data, 0, data.Length);
 			output.CloseEntry();
@@ -106,8 +108,10 @@ namespace jp.or.telredor.ebidfw.common.utility
 		/// </summary>
 		public void Close()
 		{
-			// Closing the zip streams also closes the stream given to the constructor.
-			if(output != null)
+			// Closing the zip streams also closes the stream given to the constructor. A zip writer
+			// that packed nothing beside a reader is not closed, so that reading an archive never
+			// writes a trailer into it.
+			if(output != null && (packed || input == null))
                 output.Close();
 			
 			if(input != null)

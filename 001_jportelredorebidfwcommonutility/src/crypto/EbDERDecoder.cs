@@ -141,18 +141,11 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 				int tLength = GetLength();
 
 				Byte[] tBytes = ReadBytes(tLength);
-				// The first BIT STRING byte counts the unused bits. It is dropped only when it is
-				// zero; otherwise the whole content, including that byte, is returned.
-				if (tBytes[0] == 0x00) 
-				{
-					Byte[] tBuffer = new Byte[tBytes.Length - 1];
-					Array.Copy(tBytes, 1, tBuffer, 0, tBuffer.Length);
-					return tBuffer;
-				}
-				else
-				{
-					return tBytes;
-				}
+				// The first BIT STRING byte counts the unused bits of the last byte; it is not part
+				// of the bits and is dropped.
+				Byte[] tBuffer = new Byte[tBytes.Length - 1];
+				Array.Copy(tBytes, 1, tBuffer, 0, tBuffer.Length);
+				return tBuffer;
 			}
 			catch(IOException)
 			{
@@ -400,10 +393,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 				}	
 				
 				int tStart = this.GetCurrentPosition();
-				// tEnd starts with the content length plus the tag and length bytes, but it is
-				// measured from zero rather than from the start position. The loop is therefore
-				// exact only when the sequence begins at position 0.
-				int tEnd = this.GetLength() + (this.GetCurrentPosition() - tStart);
+				// tEnd is the position after the content: the content length plus the position
+				// that follows the tag and length bytes.
+				int tEnd = this.GetLength() + this.GetCurrentPosition();
 
 				while (this.GetCurrentPosition() < tEnd)
 				{ 
@@ -445,7 +437,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 				}	
 				
 				int tStart = this.GetCurrentPosition();
-				int tEnd = this.GetLength() + (this.GetCurrentPosition() - tStart);
+				int tEnd = this.GetLength() + this.GetCurrentPosition();
 
 				while (this.GetCurrentPosition() < tEnd)
 				{ 

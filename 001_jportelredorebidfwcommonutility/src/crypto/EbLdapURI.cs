@@ -85,7 +85,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
             }
             if (i + 1 < dn.Length)
             {
-                attribute = dn.Substring(i + 1);
+                attribute = HttpUtility.UrlDecode(dn.Substring(i + 1).Split('?')[0]);
             }
             dn = dn.Substring(0, i);
             dn = HttpUtility.UrlDecode(dn);

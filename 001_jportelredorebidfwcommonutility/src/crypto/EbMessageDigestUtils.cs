@@ -76,11 +76,10 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
             {
                 if (argFileName != null && argHash != null)
                 {
-                    // If reading fails the FileStream is not closed, because it sits outside the
-                    // finally block.
-                    FileStream fileStream = new FileStream(argFileName, FileMode.Open);
-                    fileStream.CopyTo(memoryStream);
-                    fileStream.Close();
+                    using (FileStream fileStream = new FileStream(argFileName, FileMode.Open, FileAccess.Read))
+                    {
+                        fileStream.CopyTo(memoryStream);
+                    }
                     memoryStream.Seek(0, SeekOrigin.Begin);
 
                     result = Verify(memoryStream, argHash, argXmlString);
@@ -115,9 +114,10 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
             {
                 if (argFileName != null)
                 {
-                    FileStream fileStream = new FileStream(argFileName, FileMode.Open);
-                    fileStream.CopyTo(memoryStream);
-                    fileStream.Close();
+                    using (FileStream fileStream = new FileStream(argFileName, FileMode.Open, FileAccess.Read))
+                    {
+                        fileStream.CopyTo(memoryStream);
+                    }
                     memoryStream.Seek(0, SeekOrigin.Begin);
 
                     result = CreateHash(memoryStream, argOutputStream);

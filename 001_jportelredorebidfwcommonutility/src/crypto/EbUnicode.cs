@@ -40,10 +40,11 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
                 {
                     if (sTmp[i] == argCSharp[j])
                     {
-                        // Each char is checked against every entry in order, so a later entry sees
-                        // the already-replaced char. For example, with pairs a→b and b→c, "a" ends
-                        // as "c". argTarget must be at least as long as argCSharp.
+                        // The first matching entry replaces the char, and later entries do not see
+                        // the replaced char: with pairs a→b and b→c, "a" becomes "b".
+                        // argTarget must be at least as long as argCSharp.
                         sTmp[i] = argTarget[j];
+                        break;
                     }
                 }
             }

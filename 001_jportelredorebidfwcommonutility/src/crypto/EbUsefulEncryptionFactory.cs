@@ -85,9 +85,9 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 
             try
             {
-                // CreateInstance only searches this assembly and returns null for an unknown name.
-                // That null kit is then passed on without an exception.
-                kit = ((EbUsefulEncryptionKit)Assembly.GetExecutingAssembly().CreateInstance(argUsefulEncryptionKitClassName));
+                // CreateInstance only searches this assembly and returns null for an unknown name,
+                // which is reported as a TypeLoadException.
+                kit = ((EbUsefulEncryptionKit)Assembly.GetExecutingAssembly().CreateInstance(argUsefulEncryptionKitClassName)) ?? throw new TypeLoadException(argUsefulEncryptionKitClassName);
             }
             catch (Exception e)
             {

@@ -142,8 +142,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 
 
 		/// <summary>
-		/// Attribute values and text are written raw with no escaping, so a value holding '&lt;' or
-		/// '"' produces malformed output.
+		/// Attribute values and text are written with the XML characters escaped.
 		/// </summary>
 		public void SerializeXmlRecursive(XmlNode argNode, MemoryStream argOut, String argEncode)
 		{
@@ -165,7 +164,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 						argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes(" "), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes(" ").Length);
 						argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes(node.Name), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes(node.Name).Length);
 						argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes("=\""), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes("=\"").Length);
-						argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes(node.Value), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes(node.Value).Length);
+						argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes(System.Security.SecurityElement.Escape(node.Value)), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes(System.Security.SecurityElement.Escape(node.Value)).Length);
 						argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes("\""), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes("\"").Length);
 					}
 
@@ -181,7 +180,7 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 					argOut.Write(System.Text.Encoding.GetEncoding(argEncode).GetBytes(">"), 0, System.Text.Encoding.GetEncoding(argEncode).GetBytes(">").Length);
 					break;
 				case XmlNodeType.Text:
-					string value = argNode.Value;
+					string value = System.Security.SecurityElement.Escape(argNode.Value);
 
 					if (value != null)
 					{

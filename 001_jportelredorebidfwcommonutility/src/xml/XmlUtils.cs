@@ -803,7 +803,7 @@ namespace jp.or.telredor.ebidfw.common.utility.xml {
 			}
 
 			// '<' が見つからない場合
-			if(index_node < 0 || index_node > length-1) {
+			if(index_node < 0 || index_node >= length-1) {
 				return argXml;
 			}
 

@@ -26,8 +26,8 @@ namespace jp.or.telredor.ebidfw.common.utility.xml {
 		/// <seealso cref="System.Xml.XmlDocument"/>
 		///
 		public static XmlDocument Transform(String xsltPath, XmlDocument inputDocument) {
-			// The stylesheet reader is read once by the first Transform call, which does not
-			// rewind it.
+			// The stylesheet reader is read once by a Transform call, so the retry opens it anew;
+			// the reader in use is closed at the end.
 			XmlReader   xslt   = XmlReader.Create(xsltPath);
 			XmlReader   input  = new XmlNodeReader(inputDocument);
 
@@ -42,8 +42,12 @@ namespace jp.or.telredor.ebidfw.common.utility.xml {
 				XmlUtils.RemoveNullTextNode(inputDocument);
 				input   = new XmlNodeReader(inputDocument);
 				result  = new MemoryStream();
+				xslt.Close();
+				xslt    = XmlReader.Create(xsltPath);
 
 				Transform(xslt, input, result);
+			}finally{
+				xslt.Close();
 			}
 
 			XmlDocument document   = new XmlDocument();

@@ -16,8 +16,7 @@ namespace jp.co.caltetix.ome.component.utility
 		internal Dictionary<string, string> methodCodeMap = null;
 		
 		/// <summary>
-		/// Shared cache with one factory per type. It has no locking, so concurrent first calls for
-		/// the same type can both reach Add, and the second Add throws.
+		/// Shared cache with one factory per type, used only by GetInstance, which is synchronized.
 		/// </summary>
 		internal static Dictionary<Type, MethodCodeFactroy> factoryMap = new Dictionary<Type, MethodCodeFactroy>();
 
@@ -126,11 +125,11 @@ namespace jp.co.caltetix.ome.component.utility
 		/// </summary>
 		/// <param name="argClass">メソッドのコードを生成する元となったクラス</param>
 		/// <returns>メソッドコード生成ファクトリのインスタンスを返します</returns>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public static MethodCodeFactroy GetInstance(Type argClass)
 		{
 			MethodCodeFactroy factory = null;
-			// Check and insert are separate steps, so concurrent calls can race, as noted on
-			// factoryMap.
+			// Check and insert are separate steps, so calls are synchronized.
 			if(factoryMap.ContainsKey(argClass))
 			{
 				factory = factoryMap[argClass];
