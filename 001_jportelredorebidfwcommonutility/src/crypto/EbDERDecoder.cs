@@ -392,7 +392,6 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 					throw new IOException(this.CreateMessage("SEQUENCE", null));
 				}	
 				
-				int tStart = this.GetCurrentPosition();
 				// tEnd is the position after the content: the content length plus the position
 				// that follows the tag and length bytes.
 				int tEnd = this.GetLength() + this.GetCurrentPosition();
@@ -436,7 +435,6 @@ namespace jp.or.telredor.ebidfw.common.utility.crypto
 					throw new IOException(this.CreateMessage("SEQUENCE", null));
 				}	
 				
-				int tStart = this.GetCurrentPosition();
 				int tEnd = this.GetLength() + this.GetCurrentPosition();
 
 				while (this.GetCurrentPosition() < tEnd)
